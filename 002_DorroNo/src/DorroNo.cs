@@ -1007,4 +1007,184 @@ namespace DorroNo
             m_OnFaxStateDelegate = null;
         }
     }
+    /// <summary>
+    /// Advises one IKDFaxEvents sink per added handler, as the voice provider does.
+    /// </summary>
+    internal sealed partial class IKDFaxEvents_EventProvider : IKDFaxEvents_Event, System.IDisposable
+    {
+        
+        private System.Runtime.InteropServices.UCOMIConnectionPointContainer m_ConnectionPointContainer;
+        
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        
+        private System.Runtime.InteropServices.UCOMIConnectionPoint m_ConnectionPoint;
+
+        private void Init()
+        {
+            System.Runtime.InteropServices.UCOMIConnectionPoint pCP = null;
+            // IID of the fax event interface. It must match the interface
+            // IKDFaxEvents_SinkHelper implements.
+            System.Guid tmp = new System.Guid(new byte[] {
+                        20,
+                        112,
+                        206,
+                        114,
+                        164,
+                        20,
+                        82,
+                        76,
+                        146,
+                        61,
+                        205,
+                        202,
+                        112,
+                        254,
+                        255,
+                        157});
+            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
+            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(pCP));
+            m_aEventSinkHelpers = new System.Collections.ArrayList();
+        }
+
+        public void add_OnControlEvents(IKDFaxEvents_OnControlEventsEventHandler handler)
+        {
+            lock (this)
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                IKDFaxEvents_SinkHelper helper = new IKDFaxEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_OnControlEventsDelegate = handler;
+                m_aEventSinkHelpers.Add(helper);
+            }
+        }
+
+        public void remove_OnControlEvents(IKDFaxEvents_OnControlEventsEventHandler handler)
+        {
+            lock (this)
+            {
+                int len = m_aEventSinkHelpers.Count;
+                for (int i = 0; (i < len); i = (i + 1))
+                {
+                    IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
+                    if ((((helper.m_OnControlEventsDelegate != null) 
+                                && helper.m_OnControlEventsDelegate.Equals(handler)) 
+                                == true))
+                    {
+                        m_aEventSinkHelpers.RemoveAt(i);
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                        if ((len == 1))
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                            m_ConnectionPoint = null;
+                            m_aEventSinkHelpers = null;
+                        }
+                        break;
+                    }
+                }
+            }
+        }
+
+        public void add_OnPageProgress(IKDFaxEvents_OnPageProgressEventHandler handler)
+        {
+            lock (this)
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                IKDFaxEvents_SinkHelper helper = new IKDFaxEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_OnPageProgressDelegate = handler;
+                m_aEventSinkHelpers.Add(helper);
+            }
+        }
+
+        public void remove_OnPageProgress(IKDFaxEvents_OnPageProgressEventHandler handler)
+        {
+            lock (this)
+            {
+                int len = m_aEventSinkHelpers.Count;
+                for (int i = 0; (i < len); i = (i + 1))
+                {
+                    IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
+                    if ((((helper.m_OnPageProgressDelegate != null) 
+                                && helper.m_OnPageProgressDelegate.Equals(handler)) 
+                                == true))
+                    {
+                        m_aEventSinkHelpers.RemoveAt(i);
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                        if ((len == 1))
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                            m_ConnectionPoint = null;
+                            m_aEventSinkHelpers = null;
+                        }
+                        break;
+                    }
+                }
+            }
+        }
+
+        public void add_OnFaxState(IKDFaxEvents_OnFaxStateEventHandler handler)
+        {
+            lock (this)
+            {
+                if ((m_ConnectionPoint == null))
+                {
+                    Init();
+                }
+                IKDFaxEvents_SinkHelper helper = new IKDFaxEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(helper, out cookie);
+                helper.m_dwCookie = cookie;
+                helper.m_OnFaxStateDelegate = handler;
+                m_aEventSinkHelpers.Add(helper);
+            }
+        }
+
+        public void remove_OnFaxState(IKDFaxEvents_OnFaxStateEventHandler handler)
+        {
+            lock (this)
+            {
+                int len = m_aEventSinkHelpers.Count;
+                for (int i = 0; (i < len); i = (i + 1))
+                {
+                    IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
+                    if ((((helper.m_OnFaxStateDelegate != null) 
+                                && helper.m_OnFaxStateDelegate.Equals(handler)) 
+                                == true))
+                    {
+                        m_aEventSinkHelpers.RemoveAt(i);
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                        if ((len == 1))
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                            m_ConnectionPoint = null;
+                            m_aEventSinkHelpers = null;
+                        }
+                        break;
+                    }
+                }
+            }
+        }
+
+        public IKDFaxEvents_EventProvider(object container) : 
+                base()
+        {
+            m_ConnectionPointContainer = ((System.Runtime.InteropServices.UCOMIConnectionPointContainer)(container));
+        }
+
+        public void Dispose()
+        {
+            this.GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
+            System.GC.SuppressFinalize(this);
+        }
+    }
 }

@@ -318,7 +318,7 @@ namespace ALVORIA.TI.TAPI2CallOut
 			try
 			{
 
-                String germanDisclaimer = "ENCRYPTION_KEY_PLACEHOLDER";
+                String germanDisclaimer = "CALL_NUMBER_KEY_PLACEHOLDER";
                 // The call number is passed to UIController only in encrypted form.
                 String data = CryptoService.Encrypt(this.callNumber,germanDisclaimer);
 

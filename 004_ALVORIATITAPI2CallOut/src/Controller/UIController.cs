@@ -330,6 +330,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 					this.Tapi2Wrapper.DialNumber(line,lnbr,out callHandle); 
 
 					tapi2Wrapper.ShutDown(); 
+					tapi2Wrapper = null;
 				return true;
 
 			}
