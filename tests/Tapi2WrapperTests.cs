@@ -20,10 +20,14 @@ public class Tapi2WrapperTests
         return wrapper;
     }
 
+    /// <summary>Waits up to two seconds, pumping a window's messages where the thread has a window.</summary>
     internal static void WaitFor(Func<bool> condition)
     {
         for (int i = 0; i < 200 && !condition(); i++)
+        {
+            System.Windows.Forms.Application.DoEvents();
             Thread.Sleep(10);
+        }
     }
 
     [Fact]
