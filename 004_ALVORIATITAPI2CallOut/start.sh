@@ -13,13 +13,7 @@ export TAPI32_LINES="${TAPI32_LINES:-ISDN Line 1,Analog Line 2}"
 export DORRONO_LINES="${DORRONO_LINES:-DorroNo Line 1,DorroNo Line 2}"
 export PATH="$stubs/iexplore:$PATH"
 
-# Writes a Mono registry key (its folder, lower case) with string values name=value, once.
-key() {
-  local dir; dir="$1/$(echo "$2" | tr 'A-Z\\' 'a-z/')"; shift 2
-  [ -f "$dir/values.xml" ] && return 0
-  mkdir -p "$dir"
-  { echo "<values>"; for nv in "$@"; do echo "<value name=\"${nv%%=*}\" type=\"string\">${nv#*=}</value>"; done; echo "</values>"; } > "$dir/values.xml"
-}
+. "$stubs/mono-registry.sh"
 hklm="$MONO_REGISTRY_PATH/LocalMachine"
 hkcu="$HOME/.mono/registry/CurrentUser"
 mkdir -p "$run/install"

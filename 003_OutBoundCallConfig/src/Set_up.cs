@@ -9,6 +9,7 @@ using System.Xml;
 using System.IO;
 using Microsoft.Win32;
 using System.Text;
+using ALVORIA.TI.TAPI2CallOut.Controller;
 
 namespace OutBoundCallConfig
 {
@@ -63,17 +64,15 @@ namespace OutBoundCallConfig
 			{
 				
 				//detect path:
-				RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + RessourceController.GetString("registryroot") + @"\OutBoundCall",false);
+				RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + RessourceController.GetRessourceString("registryroot") + @"\OutBoundCall",false);
 				if (rk!=null)
 				{
 					// isvconfig and path must exist under the key. A missing value makes ToString
 					// throw, and the catch closes the form before InitializeComponent runs.
 					// Without the key, the constructor defaults stay and is_path stays empty.
 					isvconfig_path = rk.GetValue("isvconfig").ToString();
-					// For example, "C:\Tools\OutBoundCallConfig.exe" becomes "c:\tools". The
-					// result is always lowercase, and if the executable has another name, nothing
-					// is removed.
-					installdir = Application.ExecutablePath.ToLower().Replace(@"\outboundcallconfig.exe","");
+					// The executable's folder: "C:\Tools\OutBoundCallConfig.exe" gives "C:\Tools".
+					installdir = Path.GetDirectoryName(Application.ExecutablePath);
 					is_path    = rk.GetValue("path").ToString();
 					// Defaults to "true" when the value is absent, which preselects the default
 					// entities in Set_up_Load.
@@ -311,7 +310,7 @@ namespace OutBoundCallConfig
 		private void btnOk_Click(object sender, System.EventArgs e)
 		{
 			
-			RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + RessourceController.GetString("registryroot") + @"\OutBoundCall",true);
+			RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + RessourceController.GetRessourceString("registryroot") + @"\OutBoundCall",true);
 			// cbx_change starts checked and is hidden, so OK normally takes this path.
 			if (cbx_change.Checked)
 			{
@@ -363,7 +362,7 @@ namespace OutBoundCallConfig
 	         try 
 				{
 
-					RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + RessourceController.GetString("registryroot") + @"\OutBoundCall");
+					RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\" + RessourceController.GetRessourceString("registryroot") + @"\OutBoundCall");
 					// When the value is missing, NOTFOUND_CrmServerName is what goes into the
 					// Outlook button addresses.
 					string ls_server = rk.GetValue("CrmServerName","NOTFOUND_CrmServerName").ToString();

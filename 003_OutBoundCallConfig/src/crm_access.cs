@@ -7,6 +7,7 @@ using System.Collections;
 //CRMInterface
 using ALVORIA.CrmDataProvider;
 using System.Windows.Forms;
+using ALVORIA.TI.TAPI2CallOut.Controller;
 
 namespace OutBoundCallConfig
 {
@@ -30,7 +31,7 @@ namespace OutBoundCallConfig
         {
             if (installdir == "")
             {
-                installdir = @"c:\Programme\" + RessourceController.GetString("registryroot") + @"\Telephone Integration for MS CRM 3\setup";
+                installdir = @"c:\Programme\" + RessourceController.GetRessourceString("registryroot") + @"\Telephone Integration for MS CRM 3\setup";
             }
             f_debug(as_text, false);
         }
@@ -94,7 +95,7 @@ namespace OutBoundCallConfig
                 ALVORIA.CrmDataProvider.Helper.InitParameters parameters = null;
                 f_debug("crm_access 2");
                 /* Initialisierungsobjekt prüfen setzen ggf. erstellen */
-                parameters = new ALVORIA.CrmDataProvider.Helper.InitParameters(@"Software\" + RessourceController.GetString("registryroot") + @"\OutBoundCall");
+                parameters = new ALVORIA.CrmDataProvider.Helper.InitParameters(@"Software\" + RessourceController.GetRessourceString("registryroot") + @"\OutBoundCall");
                 // Lets the provider retry when the connection fails, instead of failing on the
                 // first try.
                 parameters.RetryOnConnectionFailed = true;
