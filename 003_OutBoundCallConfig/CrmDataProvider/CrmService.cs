@@ -16,10 +16,17 @@ namespace CrmDataProvider.CrmService
     {
         public const string Ns = "http://schemas.microsoft.com/crm/2006/WebServices";
 
+        /// <summary>
+        /// Reads the configuration file itself: under Mono, a web service proxy swaps the
+        /// process's configuration system for the web one, whose appSettings are empty.
+        /// </summary>
         public CrmService()
         {
-            string url = ConfigurationManager.AppSettings["CrmDataProvider.CrmService.Url"];
-            Url = url != null ? url : "http://localhost/mscrmservices/2006/CrmService.asmx";
+            ExeConfigurationFileMap map = new ExeConfigurationFileMap();
+            map.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            KeyValueConfigurationElement url = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None)
+                .AppSettings.Settings["CrmDataProvider.CrmService.Url"];
+            Url = url != null ? url.Value : "http://localhost/mscrmservices/2006/CrmService.asmx";
         }
 
         [SoapDocumentMethod(Ns + "/RetrieveMultiple", RequestNamespace = Ns, ResponseNamespace = Ns,

@@ -134,8 +134,13 @@ namespace CrmStandIn
                     return Shape(entity, entityFlags == EntityFlags.Attributes);
                 case "RetrieveMultiple":
                     XmlElement queryElement = (XmlElement)call.GetElementsByTagName("query", CrmService.Ns)[0];
+                    // The envelope's prefixes (xsd:string in the values) must be in the query's own scope.
+                    foreach (XmlAttribute declaration in call.OwnerDocument.DocumentElement.Attributes)
+                        if (declaration.Prefix == "xmlns" && !queryElement.HasAttribute(declaration.Name))
+                            queryElement.SetAttributeNode(call.OwnerDocument.CreateAttribute("xmlns", declaration.LocalName,
+                                "http://www.w3.org/2000/xmlns/")).Value = declaration.Value;
                     XmlSerializer serializer = new XmlSerializer(typeof(QueryBase), new XmlRootAttribute("query") { Namespace = CrmService.Ns });
-                    return RetrieveMultiple((QueryBase)serializer.Deserialize(new XmlNodeReader(queryElement)));
+                    return RetrieveMultiple((QueryBase)serializer.Deserialize(new StringReader(queryElement.OuterXml)));
                 default:
                     throw new NotSupportedException("The stand-in does not answer " + call.LocalName);
             }
