@@ -46,7 +46,6 @@ namespace DorroNoStandIn
 
         private class ConnectionPoint : UCOMIConnectionPoint
         {
-            private const int CONNECT_E_NOCONNECTION = unchecked((int)0x80040200);
             private const int CONNECT_E_CANNOTCONNECT = unchecked((int)0x80040202);
             private readonly ConnectionPointContainer container;
             private readonly Guid iid;
