@@ -15,7 +15,8 @@ mkdir -p "$run/path"
 [ -f "$run/path/fields.xml" ] || cp "$here/data/fields.xml" "$run/path/"
 . "$stubs/mono-registry.sh"
 key "$MONO_REGISTRY_PATH/LocalMachine" 'Software\ALVORIA\OutBoundCall' "isvconfig=$run/isv.config.xml" \
-  "path=$run/path" firstinstall=true "CrmServerName=127.0.0.1:$port"
+  "path=$run/path" firstinstall=true
+setvalue "$MONO_REGISTRY_PATH/LocalMachine" 'Software\ALVORIA\OutBoundCall' "CrmServerName=127.0.0.1:$port"
 if ! (exec 3<>/dev/tcp/127.0.0.1/"$port") 2>/dev/null; then
   mono "$stubs/CrmServer/bin/Debug/net48/CrmServer.exe" "$port" &
   crm=$!

@@ -1,12 +1,13 @@
 #!/usr/bin/env bash
-# Starts the TAPI2CallOut tool-test window with the stand-ins of tapi32 and of the DorroNo phone
-# beside it, IExplore.exe's stand-in on the PATH, and the settings a start needs in a registry of
-# its own under CALLOUT_RUN_DIR (default: run/ beside this script). Build first (README).
+# Starts the TAPI2CallOut tool-test window with the stand-ins of tapi32 (built beside it) and of
+# the DorroNo phone (copied beside it), IExplore.exe's stand-in on the PATH, and the settings a
+# start needs in a registry of its own under CALLOUT_RUN_DIR (default: run/ beside this script).
+# Build first (README).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 bin="$here/bin/Debug/net48"
 stubs="$here/../stubs"
-cp "$stubs/DorroNoPhone/bin/Debug/net48/DorroNoPhone.dll" "$stubs/DorroNoPhone/bin/Debug/net48/libtapi32.so" "$bin/"
+cp "$stubs/DorroNoPhone/bin/Debug/net48/DorroNoPhone.dll" "$bin/"
 run="${CALLOUT_RUN_DIR:-$here/run}"
 export MONO_REGISTRY_PATH="$run/registry" HOME="$run/home" MONO_IOMAP=all
 export TAPI32_LINES="${TAPI32_LINES:-ISDN Line 1,Analog Line 2}"

@@ -7,3 +7,9 @@ key() {
   mkdir -p "$dir"
   { echo "<values>"; for nv in "$@"; do echo "<value name=\"${nv%%=*}\" type=\"string\">${nv#*=}</value>"; done; echo "</values>"; } > "$dir/values.xml"
 }
+# Sets one string value of a key written by key (or by Mono), keeping its other values:
+# setvalue <hive folder> '<key path>' name=value
+setvalue() {
+  local f n="${3%%=*}"; f="$1/$(echo "$2" | tr 'A-Z\\' 'a-z/')/values.xml"
+  sed -zi "s|<value name=\"$n\"[^<]*</value>\n||; s|</values>|<value name=\"$n\" type=\"string\">${3#*=}</value>\n</values>|" "$f"
+}

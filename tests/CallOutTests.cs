@@ -222,6 +222,36 @@ public class CallOutTests
     }
 
     [Fact]
+    public void GetCallerItemFreesAnExchangeWithoutIdOrType()
+    {
+        RegistryController settings = RegistryController.Instance;
+        List<string> items = new List<string>();
+        RegistryController.OutgoingCallDelegate recognized = delegate(string itemGuid, string itemType) { items.Add(itemGuid + " " + itemType); };
+        settings.OutgoingCallRecognized += recognized;
+        try
+        {
+            foreach (string[] exchange in new[] { new[] { "", "contact" }, new[] { "{1234-ABCD}", "" } })
+            {
+                using (RegistryKey tapi = Registry.CurrentUser.CreateSubKey(settings.const_tapiRegKey))
+                {
+                    tapi.SetValue("exchgnStatus", "free");
+                    tapi.SetValue("exchngID", exchange[0]);
+                    tapi.SetValue("exchngType", exchange[1]);
+                }
+                settings.GetCallerItem();
+                Assert.Equal("free", settings.ReadRegistryKey("exchgnStatus", settings.const_tapiRegKey));
+            }
+            settings.WriteRegistryKey("exchngType", "lead", settings.const_tapiRegKey);
+            settings.GetCallerItem();
+            Assert.Equal(new[] { "1234-ABCD lead" }, items.ToArray());
+        }
+        finally
+        {
+            settings.OutgoingCallRecognized -= recognized;
+        }
+    }
+
+    [Fact]
     public void DebugMsgWritesNewestFirstAndAppendsDebugLogOnlyInDebugMode()
     {
         UIController ui = UIController.Instance;
@@ -257,5 +287,17 @@ public class CallOutTests
         Assert.Equal("file content", File.ReadAllText(back));
 
         Assert.Throws<CryptographicException>(() => CryptoService.Decrypt(CryptoService.Encrypt("0891234", "secret"), "wrong"));
+    }
+
+    [Fact]
+    public void CryptoServiceFilesHoldJustTheResultOverALongerFile()
+    {
+        string plain = Path.Combine(installPath, "short.txt"), cipher = plain + ".enc", back = plain + ".back";
+        File.WriteAllText(plain, "short");
+        File.WriteAllText(cipher, new string('x', 100));
+        File.WriteAllText(back, "file was much longer before");
+        CryptoService.Encrypt(plain, cipher, "secret");
+        CryptoService.Decrypt(cipher, back, "secret");
+        Assert.Equal("short", File.ReadAllText(back));
     }
 }

@@ -667,10 +667,12 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 			if( LockRegistry() == true ) {
 				string itemID = ReadRegistryKey( eRegKeys.exchngID.ToString(),const_tapiRegKey );
 				if( itemID == string.Empty ) {
+					FreeRegistry();
 					return;
 				} //if
 				string itemType = ReadRegistryKey( eRegKeys.exchngType.ToString(), const_tapiRegKey );
 				if( itemType == string.Empty ) {
+					FreeRegistry();
 					return;
 				} //if
 				
