@@ -55,6 +55,11 @@ public class InteropTests
         wave.Raise<IKDWaveEditorEvents>(delegate(IKDWaveEditorEvents sink) { sink.OnEditChange(); });
         Assert.Equal(0, removed);
         Assert.Equal(1, kept);
+
+        // A remove before any add finds no sink and changes nothing.
+        ConnectionPointContainer fresh = new ConnectionPointContainer(typeof(IKDVoiceEvents).GUID, typeof(IKDWaveEditorEvents).GUID);
+        ((IKDVoiceEvents_Event)new IKDVoiceEvents_EventProvider(fresh)).OnTimerRec -= gone;
+        new IKDWaveEditorEvents_EventProvider(fresh).OnEditChange -= waveGone;
     }
 
     [Fact]

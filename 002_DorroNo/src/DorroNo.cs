@@ -207,7 +207,7 @@ namespace DorroNo
             {
                 // Count is taken before any removal. A value of 1 therefore means the list has
                 // just become empty.
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -271,7 +271,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -321,7 +321,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -371,7 +371,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -421,7 +421,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -470,7 +470,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -608,7 +608,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDSpeakEvents_SinkHelper helper = ((IKDSpeakEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -780,7 +780,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -823,7 +823,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -866,7 +866,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -913,7 +913,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -1067,7 +1067,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -1110,7 +1110,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
@@ -1153,7 +1153,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                int len = m_aEventSinkHelpers.Count;
+                int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int i = 0; (i < len); i = (i + 1))
                 {
                     IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));

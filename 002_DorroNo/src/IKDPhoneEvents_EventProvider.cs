@@ -53,7 +53,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -96,7 +96,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -139,7 +139,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -182,7 +182,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -225,7 +225,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -268,7 +268,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -311,7 +311,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -354,7 +354,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -397,7 +397,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -440,7 +440,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -483,7 +483,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -526,7 +526,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -569,7 +569,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -612,7 +612,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -655,7 +655,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -698,7 +698,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -741,7 +741,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -784,7 +784,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)
@@ -827,7 +827,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDPhoneEvents_SinkHelper helper = 
                            (IKDPhoneEvents_SinkHelper)

@@ -85,7 +85,7 @@ namespace DorroNo {
                     // Size is read before RemoveAt, but the loop breaks right after removing, so
                     // the stale bound is never used to index. A handler that matches no sink
                     // leaves everything unchanged.
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDWaveEditorEvents_SinkHelper helper = 
                            (IKDWaveEditorEvents_SinkHelper)
@@ -147,7 +147,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDWaveEditorEvents_SinkHelper helper = 
                            (IKDWaveEditorEvents_SinkHelper)
@@ -197,7 +197,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDWaveEditorEvents_SinkHelper helper = 
                            (IKDWaveEditorEvents_SinkHelper)
@@ -247,7 +247,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDWaveEditorEvents_SinkHelper helper = 
                            (IKDWaveEditorEvents_SinkHelper)
@@ -297,7 +297,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDWaveEditorEvents_SinkHelper helper = 
                            (IKDWaveEditorEvents_SinkHelper)
@@ -347,7 +347,7 @@ namespace DorroNo {
             }
             remove {
                 lock (this) {
-                    int size     = m_aEventSinkHelpers.Count;
+                    int size     = (m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count;
                     for (int index = 0; index < size; index++) {
                         IKDWaveEditorEvents_SinkHelper helper = 
                            (IKDWaveEditorEvents_SinkHelper)
