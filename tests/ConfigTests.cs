@@ -136,7 +136,9 @@ public class ConfigTests
     [Fact]
     public void OkWritesTheButtonsOfCheckedEntitiesOnceAndRemovesTheOthers()
     {
-        string original = File.ReadAllText(isvConfig);
+        // isv.config in UTF-8 without a byte-order mark, with text outside ASCII.
+        string original = File.ReadAllText(isvConfig).Replace("Show on a map", "Straßenkarte öffnen");
+        File.WriteAllText(isvConfig, original);
         List<string> dialogs = new List<string>();
         for (int press = 0; press < 2; press++)
         {
@@ -155,6 +157,7 @@ public class ConfigTests
         Assert.Equal("ToolBar[Web=/OutBoundCall/CallOut.aspx," + outlook + "]", buttons["new_project"]);
         Assert.Equal("", buttons["contact"]);
         Assert.Equal("ToolBar[=/isv/map.aspx]", buttons["account"]);
+        Assert.Contains("Straßenkarte öffnen", File.ReadAllText(isvConfig));
         Assert.False(buttons.ContainsKey("phonecall"));
         Assert.Contains("CallOut.aspx", File.ReadAllText(isvConfig + ".bak"));
         Assert.NotEqual(original, File.ReadAllText(isvConfig + ".bak"));

@@ -397,15 +397,16 @@ namespace OutBoundCallConfig
                     }
 
 					string ls_nodename  = "";
-                    // The text is decoded with the system ANSI code page unless the file starts
-                    // with a byte-order mark. The encoding in the XML declaration plays no part,
-                    // because the reader is given text, not bytes.
-                    XmlTextReader reader = new XmlTextReader(new StreamReader(isvconfig_path, Encoding.Default));
+                    // The reader is given bytes, so it decodes them as a byte-order mark or the
+                    // XML declaration says, and as UTF-8 without either, the encoding Save writes.
+                    XmlTextReader reader = new XmlTextReader(File.OpenRead(isvconfig_path));
                     // With no resolver, DTDs or external entities referenced by the file are not
                     // fetched.
                     reader.XmlResolver = null;
                     XmlDocument doc = new XmlDocument();		//isv.config
-                    doc.Load(reader);
+                    // Closed once loaded, so isv.config is not held open on any later path and
+                    // Save can write to it.
+                    try { doc.Load(reader); } finally { reader.Close(); }
 					string ls_entity   =  "";
 					string ls_egal_was_es_ist = "ALVORIA8051CALL";
 					bool lb_entity_ist_vorhanden = false;
@@ -769,12 +770,11 @@ namespace OutBoundCallConfig
 									{
 										lb_loeschen = false;
 										
-										// Same one-per-pass removal as in the add branch. There is
-										// no inner try here, so a child without attributes, such
-										// as a comment, throws into the catch below and ends the
-										// removal for this entity only.
+										// Same one-per-pass removal as in the add branch. A child
+										// without attributes, such as a comment, is passed over.
 										foreach(XmlNode node in XmlNode1.ChildNodes)
 										{
+											if (node.Attributes == null) continue;
 										
 											foreach(XmlAttribute nodeattributes in node.Attributes)
 											{
@@ -818,10 +818,8 @@ namespace OutBoundCallConfig
 						}
 				}
 
-			// The StreamReader keeps isv.config open, so it must be closed before Save writes to
-			// the same path. Any earlier return false leaves isv.config on disk unchanged; only
-			// the .bak has been written.
-			reader.Close();			
+			// Any earlier return false leaves isv.config on disk unchanged; only the .bak has been
+			// written.
             doc.Save(isvconfig_path);
 			f_debug("saved isv.config!!!!!", false);
                 
@@ -873,10 +871,10 @@ namespace OutBoundCallConfig
 
 				}
 
-                reader = new XmlTextReader(new StreamReader(path, Encoding.Default));
+                reader = new XmlTextReader(File.OpenRead(path));
                 reader.XmlResolver = null;
                 XmlDocument doc = new XmlDocument();        //isv.config
-                doc.Load(reader);
+                try { doc.Load(reader); } finally { reader.Close(); }
 
 				string ls_entity   =  "";
 				string ls_egal_was_es_ist = "ALVORIA8051CALL";
@@ -986,7 +984,6 @@ namespace OutBoundCallConfig
 							dw_entitylist.SetItemDecimal(i+1, "show", 0);
 						}
                 }
-                reader.Close();			
 
 			}
 			catch (Exception e)

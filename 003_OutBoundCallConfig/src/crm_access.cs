@@ -141,9 +141,9 @@ namespace OutBoundCallConfig
             }
             catch (Exception)
             {
-                // The failure is only logged. metaData then stays null, and the foreach below
-                // throws a NullReferenceException instead of returning an empty list.
+                // Logged, then handed on, so the caller reports the failure itself.
                 f_debug("Error retrieving Entities! - ");
+                throw;
             }
             f_debug("CRMACCESS - entities -  retrieve OK");
             ArrayList lar = new ArrayList();
