@@ -71,6 +71,9 @@ public class CallOutTests
 
         Assert.True(test.CreateTapi2Wrapper());
         Assert.True(test.CheckTAPI2LinesFound());
+        test.LineName = "Fax";
+        Assert.False(test.CreateTapi2Line());
+        test.LineName = "ISDN";
         Assert.True(test.CreateTapi2Line());
         Assert.Contains("ISDN Line 1", log.Text);
         Assert.True(test.CheckTelephonieSettings());
@@ -135,6 +138,8 @@ public class CallOutTests
         Assert.True(UIController.Instance.InitiateOutboundCall(CryptoService.Encrypt("1-2", NumberKey), true));
         Tapi2WrapperTests.WaitFor(() => dialled.Count > 0);
         Assert.Equal(new[] { "12 on line 1" }, dialled.ToArray());
+
+        Assert.False(UIController.Instance.InitiateOutboundCall("not an encrypted number", true));
     }
 
     [Fact]
@@ -156,6 +161,8 @@ public class CallOutTests
                 callInfo.SetValue("Min_Num_Len", "7");
                 callInfo.SetValue("CallThreshold", "5");
             }
+            settings.WriteRegistryKey("callOutNumber", "0891234", settings.const_tapiRegKey);
+            Assert.Equal("0891234", settings.CallOutNumber);
             Assert.Equal(258, settings.BalloonX);
             Assert.Equal(500, settings.BalloonY);
             Assert.Equal(100, settings.BalloonDelay);

@@ -47,7 +47,7 @@ public class FtpClientTests : IClassFixture<FtpServer>
         Assert.Contains("calls.txt", List(client));
         Assert.Equal(15, client.GetFileSize("calls.txt"));
 
-        string copy = Path.Combine(local, "copy.txt");
+        string copy = LocalFile("copy.txt", "an older local file, longer than the remote one");
         client.Download("calls.txt", copy);
         Assert.Equal("0891234;0301111", File.ReadAllText(copy));
 
@@ -63,6 +63,11 @@ public class FtpClientTests : IClassFixture<FtpServer>
         string content = new string('x', 1300);
         client.UploadContent(content, "content.txt", false);
         Assert.Equal(content, File.ReadAllText(Path.Combine(server.Root, "pub", "content.txt")));
+
+        // A resumed upload sends what follows the remote file's length.
+        client.UploadContent("0891234;", "resumed.txt", false);
+        client.UploadContent("0891234;0301111", "resumed.txt", true);
+        Assert.Equal("0891234;0301111", File.ReadAllText(Path.Combine(server.Root, "pub", "resumed.txt")));
         client.CloseConnection();
     }
 
@@ -101,6 +106,20 @@ public class FtpClientTests : IClassFixture<FtpServer>
         client.ChangeDirectory("/pub");
         client.RemoveDirectory("reports");
         Assert.False(Directory.Exists(Path.Combine(server.Root, "pub", "reports")));
+        client.CloseConnection();
+    }
+
+    [Fact]
+    public void MultiLineGreetingAndListingInSeveralPiecesAreReadWhole()
+    {
+        PiecewiseFtpServer piecewise = new PiecewiseFtpServer(
+            new[] { "220-Welcome to the\r\n", "220-call lists\r\n", "220 Ready\r\n" },
+            new[] { "calls.txt\r\n", "numbers.txt\r\n" });
+        FTPClient client = new FTPClient();
+        client.RemoteHost = "127.0.0.1";
+        client.RemotePort = piecewise.Port;
+        Assert.True(System.Threading.Tasks.Task.Run(() => client.Login()).Wait(5000), "Login did not return");
+        Assert.Equal(new[] { "calls.txt", "numbers.txt" }, List(client));
         client.CloseConnection();
     }
 

@@ -62,3 +62,74 @@ public sealed class FtpServer : IDisposable
         server.WaitForExit();
     }
 }
+
+/// <summary>
+/// A one-connection FTP server on 127.0.0.1 that sends its greeting and a listing in the pieces
+/// given, a short pause before each, so that the client receives them separately. It answers
+/// PASV, NLST and QUIT, and any other command with 230.
+/// </summary>
+public sealed class PiecewiseFtpServer
+{
+    private readonly TcpListener control = new TcpListener(IPAddress.Loopback, 0);
+    private readonly TcpListener data = new TcpListener(IPAddress.Loopback, 0);
+    private readonly string[] greeting, listing;
+
+    public PiecewiseFtpServer(string[] greeting, string[] listing)
+    {
+        this.greeting = greeting;
+        this.listing = listing;
+        control.Start();
+        data.Start();
+        Thread thread = new Thread(Serve);
+        thread.IsBackground = true;
+        thread.Start();
+    }
+
+    public int Port
+    {
+        get { return ((IPEndPoint)control.LocalEndpoint).Port; }
+    }
+
+    private static void Send(Socket socket, params string[] pieces)
+    {
+        foreach (string piece in pieces)
+        {
+            Thread.Sleep(100);
+            socket.Send(System.Text.Encoding.ASCII.GetBytes(piece));
+        }
+    }
+
+    private void Serve()
+    {
+        using (Socket client = control.AcceptSocket())
+        {
+            Send(client, greeting);
+            StreamReader commands = new StreamReader(new NetworkStream(client), System.Text.Encoding.ASCII);
+            for (string command; (command = commands.ReadLine()) != null; )
+            {
+                if (command == "PASV")
+                {
+                    int port = ((IPEndPoint)data.LocalEndpoint).Port;
+                    Send(client, "227 Entering Passive Mode (127,0,0,1," + (port >> 8) + "," + (port & 255) + ")\r\n");
+                }
+                else if (command.StartsWith("NLST"))
+                {
+                    Send(client, "150 Here comes the listing\r\n");
+                    using (Socket listingSocket = data.AcceptSocket())
+                    {
+                        try { Send(listingSocket, listing); }
+                        catch (SocketException) { }
+                    }
+                    Send(client, "226 Listing sent\r\n");
+                }
+                else if (command == "QUIT")
+                {
+                    Send(client, "221 Goodbye\r\n");
+                    return;
+                }
+                else
+                    Send(client, "230 Logged in\r\n");
+            }
+        }
+    }
+}

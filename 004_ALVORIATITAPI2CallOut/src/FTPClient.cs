@@ -54,8 +54,10 @@ namespace ALVORIA.TI.TAPI2CallOut {
 			SendCommand("NLST " + mask);
 
 			// Check to see if opening the data connection failed
-			if(!(retValue == 150 || retValue == 125))
+			if(!(retValue == 150 || retValue == 125)) {
+				cSocket.Close();
 				throw new IOException(reply.Substring(4));
+			}
 
 			// Clear the field before appending the listing, since ReadLine also accumulates into
 			// it.
@@ -68,8 +70,8 @@ namespace ALVORIA.TI.TAPI2CallOut {
 				bytes = cSocket.Receive(buffer, buffer.Length, 0);
 				// Append data to local variable
 				mes += ASCII.GetString(buffer, 0, bytes);
-				//loop while there are more bytes to be received
-			} while (bytes >= buffer.Length);
+				// The server closes the data connection after the last byte of the listing.
+			} while (bytes > 0);
   
 			// Parse the file list
 			string[] mess = mes.Split((char) 10);
@@ -113,6 +115,7 @@ namespace ALVORIA.TI.TAPI2CallOut {
 			try{
 				clientSocket.Connect(ep);
 			} catch(Exception ){
+				CleanUp();
 				throw new IOException("Couldn't connect to remote server");
 			}
 
@@ -122,8 +125,9 @@ namespace ALVORIA.TI.TAPI2CallOut {
 			// A server that does not greet with 220 gets QUIT, and its socket is released before
 			// the throw.
 			if(retValue != 220) {
+				string greeting = reply;
 				CloseConnection();
-				throw new IOException(reply.Substring(4));
+				throw new IOException(greeting.Substring(4));
 			}
 
 			// Get the remote user name and available options based on server reply code
@@ -225,8 +229,13 @@ namespace ALVORIA.TI.TAPI2CallOut {
 			// Send the retrieve file command. If reply code is not 150 or 125,
 			// raise an exception with the reply string.
 			if(!((retValue = SendCommand("RETR " + remFileName)) == 150 
-				|| retValue == 125)) 
+				|| retValue == 125)) {
+				output.Close();
+				cSocket.Close();
 				throw new IOException(reply.Substring(4));
+			}
+			// Without a resume point the whole file comes again, so older local bytes go.
+			if(offset == 0) output.SetLength(0);
 
 			// Receive data bytes from the data socket
 			do {
@@ -275,7 +284,7 @@ namespace ALVORIA.TI.TAPI2CallOut {
 					SetBinaryMode(true);
 					// Any failure reading the remote size, including a non-213 reply, falls back
 					// to a full upload.
-					offset = GetFileSize(fileName);
+					offset = GetFileSize(Path.GetFileName(fileName));
 				} catch(Exception) { offset = 0; }
 			}
 			// REST must come before STOR. A reply other than 350 sends the whole file from the
@@ -326,7 +335,7 @@ namespace ALVORIA.TI.TAPI2CallOut {
 				// Transfer must be in Binary mode to find its size
 				try { 
 					SetBinaryMode(true);
-					offset = content.Length;
+					offset = GetFileSize(fileName);
 				} catch(Exception ) { offset = 0; }
 			}
 			if(offset > 0) {
@@ -472,8 +481,12 @@ namespace ALVORIA.TI.TAPI2CallOut {
 				mes = mess[0];
 
 			// Read the line sent from the remote server if not end of the server Greeting messages
-			if(!mes.Substring(3, 1).Equals(" "))
+			// A continuation line: keep only what follows the last line break, the start of the
+			// next line, and read on.
+			if(!mes.Substring(3, 1).Equals(" ")) {
+				mes = mess[mess.Length - 1];
 				return ReadLine();
+			}
 
 			// Reached only when the fourth character is a space. A '-' there marks a continuation
 			// line of a multi-line reply, which triggers another read.

@@ -289,6 +289,7 @@ namespace ALVORIA.TI.TAPI2CallOut
 		{
             // The line is chosen by matching LineName through GetLineByFilter.
             this.tapi2Line = this.tapi2wrapper.GetLineByFilter(LineName);
+            if (this.tapi2Line == null) return false;
                         
             this.tapi2Line.GetDeviceCaps();
 

@@ -102,8 +102,10 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 			if (keyNode != null) {
 				if( keyNode.GetValue( keyName ) != null) {
 					string strValue = keyNode.GetValue( keyName ).ToString();
+					keyNode.Close();
 					return strValue;
 				} else {
+					keyNode.Close();
 					return string.Empty;
 				} //if
 			} else {
@@ -122,6 +124,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 
 			if (keyNode != null) {
 				keyNode.SetValue( keyName, inValue);
+				keyNode.Close();
 			} else {
 				RaiseOnError( new ArgumentOutOfRangeException( keyName) );
 			} //if
@@ -138,6 +141,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 
 			if (keyNode != null) {
 				keyNode.SetValue( keyName, inValue);
+				keyNode.Close();
 			} else {
 				RaiseOnError( new ArgumentOutOfRangeException( keyName) );
 			} //if
@@ -155,8 +159,10 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 			if (keyNode != null) {
 				if( keyNode.GetValue( keyName ) != null) {
 					string strValue = keyNode.GetValue( keyName ).ToString();
+					keyNode.Close();
 					return strValue;
 				} else {
+					keyNode.Close();
 					return string.Empty;
 				} //if
 			} else {
@@ -195,7 +201,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 		public string CallOutNumber { 
 			get {
 				try {
-					string callOutNbrRead = ReadRegistryKey( eRegKeys.callOutNumber.ToString(), "");
+					string callOutNbrRead = ReadRegistryKey( eRegKeys.callOutNumber.ToString(), const_tapiRegKey );
 					return callOutNbrRead;
 				} catch {						
 					return "";

@@ -35,7 +35,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 
 			string resName = inName;
 			for (int i = 0; i < resNames.Length; i++) {
-				if (resNames[i].ToUpper() == ("WordMailMergeDataProvider." + inName).ToUpper()) {
+				if (resNames[i].ToUpper() == ("ALVORIA.TI.TAPI2CallOut." + inName).ToUpper()) {
 					isAssemblyMissing = true;
 					resName = resNames[i];
 					break;

@@ -306,9 +306,9 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 		{
 			string strKey ="CALL_NUMBER_KEY_PLACEHOLDER";
 			string lnbr;
-			lnbr=ALVORIA.TI.TAPI2CallOut.Cryptographie.CryptoService.Decrypt(nbr,strKey);
 			try
 			{
+			lnbr=ALVORIA.TI.TAPI2CallOut.Cryptographie.CryptoService.Decrypt(nbr,strKey);
 
 			if (lnbr.Length>0)
 			{
@@ -331,7 +331,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 
 					tapi2Wrapper.ShutDown(); 
 					tapi2Wrapper = null;
-				return true;
+				return (line != null);
 
 			}
 			} 
