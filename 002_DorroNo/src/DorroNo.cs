@@ -38,7 +38,7 @@ namespace DorroNo
             // The field is read once into a local so the null check and the call use the same
             // delegate value.
             IKDVoiceEvents_OnControlEventsEventHandler handler = m_OnControlEventsDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b, c, d);
             }
@@ -47,7 +47,7 @@ namespace DorroNo
         public void OnVUMeter(int a)
         {
             IKDVoiceEvents_OnVUMeterEventHandler handler = m_OnVUMeterDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a);
             }
@@ -56,7 +56,7 @@ namespace DorroNo
         public void OnSilenceDetected()
         {
             IKDVoiceEvents_OnSilenceDetectedEventHandler handler = m_OnSilenceDetectedDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler();
             }
@@ -65,7 +65,7 @@ namespace DorroNo
         public void OnTimerRec(int a)
         {
             IKDVoiceEvents_OnTimerRecEventHandler handler = m_OnTimerRecDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a);
             }
@@ -74,7 +74,7 @@ namespace DorroNo
         public void OnTimerPlay(int a)
         {
             IKDVoiceEvents_OnTimerPlayEventHandler handler = m_OnTimerPlayDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a);
             }
@@ -87,7 +87,7 @@ namespace DorroNo
         public void OnSoundState(TxSoundState a, int b, int c)
         {
             IKDVoiceEvents_OnSoundStateEventHandler handler = m_OnSoundStateDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b, c);
             }
@@ -98,8 +98,6 @@ namespace DorroNo
         /// new sink forwards nothing until the provider assigns one delegate.
         /// </summary>
         internal IKDVoiceEvents_SinkHelper()
-            : 
-                base()
         {
             m_dwCookie = 0;
             m_OnControlEventsDelegate = null;
@@ -141,27 +139,11 @@ namespace DorroNo
             System.Runtime.InteropServices.UCOMIConnectionPoint pCP = null;
             // IID of the event interface whose connection point is requested. It must match the
             // interface the sink helpers implement.
-            System.Guid tmp = new System.Guid(new byte[] {
-                        229,
-                        86,
-                        126,
-                        94,
-                        24,
-                        216,
-                        144,
-                        77,
-                        128,
-                        132,
-                        138,
-                        101,
-                        226,
-                        48,
-                        135,
-                        126});
+            System.Guid iid = typeof(IKDVoiceEvents).GUID;
             // A failing HRESULT surfaces as an exception before m_ConnectionPoint is assigned, so
             // it stays null and the next add retries Init.
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
-            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(pCP));
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out pCP);
+            m_ConnectionPoint = pCP;
             // A fresh list is made on every Init because removing the last sink discards the old
             // one.
             m_aEventSinkHelpers = new System.Collections.ArrayList();
@@ -177,7 +159,7 @@ namespace DorroNo
             // connection point.
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     // Reached on the first subscription, and again after the last removal released
                     // the connection point.
@@ -208,14 +190,12 @@ namespace DorroNo
                 // Count is taken before any removal. A value of 1 therefore means the list has
                 // just become empty.
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
+                    IKDVoiceEvents_SinkHelper helper = (IKDVoiceEvents_SinkHelper)m_aEventSinkHelpers[i];
                     // Delegate Equals compares target and method, so a handler created separately
                     // from the same method on the same object still matches.
-                    if ((((helper.m_OnControlEventsDelegate != null) 
-                                && helper.m_OnControlEventsDelegate.Equals(handler)) 
-                                == true))
+                    if (helper.m_OnControlEventsDelegate != null && helper.m_OnControlEventsDelegate.Equals(handler))
                     {
                         // The helper is taken out of the list before Unadvise, so it is gone from
                         // the list even if Unadvise throws.
@@ -223,7 +203,7 @@ namespace DorroNo
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
                         // Last subscriber gone: the connection point is released and the list
                         // dropped, which returns the provider to its uninitialised state.
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             // Releases the runtime-callable wrapper now rather than at garbage
                             // collection, so the component's connection point can be freed
@@ -251,7 +231,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -272,16 +252,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnVUMeterDelegate != null) 
-                                && helper.m_OnVUMeterDelegate.Equals(handler)) 
-                                == true))
+                    IKDVoiceEvents_SinkHelper helper = (IKDVoiceEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnVUMeterDelegate != null && helper.m_OnVUMeterDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -300,7 +278,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -322,16 +300,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnSilenceDetectedDelegate != null) 
-                                && helper.m_OnSilenceDetectedDelegate.Equals(handler)) 
-                                == true))
+                    IKDVoiceEvents_SinkHelper helper = (IKDVoiceEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnSilenceDetectedDelegate != null && helper.m_OnSilenceDetectedDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -350,7 +326,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -372,16 +348,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnTimerRecDelegate != null) 
-                                && helper.m_OnTimerRecDelegate.Equals(handler)) 
-                                == true))
+                    IKDVoiceEvents_SinkHelper helper = (IKDVoiceEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnTimerRecDelegate != null && helper.m_OnTimerRecDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -400,7 +374,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -422,16 +396,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnTimerPlayDelegate != null) 
-                                && helper.m_OnTimerPlayDelegate.Equals(handler)) 
-                                == true))
+                    IKDVoiceEvents_SinkHelper helper = (IKDVoiceEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnTimerPlayDelegate != null && helper.m_OnTimerPlayDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -450,7 +422,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -471,16 +443,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDVoiceEvents_SinkHelper helper = ((IKDVoiceEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnSoundStateDelegate != null) 
-                                && helper.m_OnSoundStateDelegate.Equals(handler)) 
-                                == true))
+                    IKDVoiceEvents_SinkHelper helper = (IKDVoiceEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnSoundStateDelegate != null && helper.m_OnSoundStateDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -495,8 +465,7 @@ namespace DorroNo
         /// <summary>
         /// Only stores the container. The connection point is looked up on the first subscription.
         /// </summary>
-        public IKDVoiceEvents_EventProvider(object container) : 
-                base()
+        public IKDVoiceEvents_EventProvider(object container)
         {
             // The explicit cast throws InvalidCastException if the object does not implement the
             // connection point container interface.
@@ -528,15 +497,13 @@ namespace DorroNo
         public void OnSpeakState(TxSpeakState a, string b)
         {
             IKDSpeakEvents_OnSpeakStateEventHandler handler = m_OnSpeakStateDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b);
             }
         }
 
         internal IKDSpeakEvents_SinkHelper()
-            : 
-                base()
         {
             m_dwCookie = 0;
             m_OnSpeakStateDelegate = null;
@@ -557,25 +524,9 @@ namespace DorroNo
             System.Runtime.InteropServices.UCOMIConnectionPoint pCP = null;
             // IID of the speak event interface. It must match the interface
             // IKDSpeakEvents_SinkHelper implements.
-            System.Guid tmp = new System.Guid(new byte[] {
-                        235,
-                        220,
-                        103,
-                        2,
-                        211,
-                        20,
-                        99,
-                        78,
-                        170,
-                        104,
-                        65,
-                        175,
-                        124,
-                        213,
-                        147,
-                        10});
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
-            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(pCP));
+            System.Guid iid = typeof(IKDSpeakEvents).GUID;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out pCP);
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -587,7 +538,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -609,16 +560,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDSpeakEvents_SinkHelper helper = ((IKDSpeakEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnSpeakStateDelegate != null) 
-                                && helper.m_OnSpeakStateDelegate.Equals(handler)) 
-                                == true))
+                    IKDSpeakEvents_SinkHelper helper = (IKDSpeakEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnSpeakStateDelegate != null && helper.m_OnSpeakStateDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -631,8 +580,7 @@ namespace DorroNo
             }
         }
 
-        public IKDSpeakEvents_EventProvider(object container) : 
-                base()
+        public IKDSpeakEvents_EventProvider(object container)
         {
             m_ConnectionPointContainer = ((System.Runtime.InteropServices.UCOMIConnectionPointContainer)(container));
         }
@@ -667,7 +615,7 @@ namespace DorroNo
         public void OnControlEvents(int a, int b, int c, string d)
         {
             IKDListenEvents_OnControlEventsEventHandler handler = m_OnControlEventsDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b, c, d);
             }
@@ -676,7 +624,7 @@ namespace DorroNo
         public void OnVUMeter(int a)
         {
             IKDListenEvents_OnVUMeterEventHandler handler = m_OnVUMeterDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a);
             }
@@ -685,7 +633,7 @@ namespace DorroNo
         public void OnListenState(TxListenState a, int b)
         {
             IKDListenEvents_OnListenStateEventHandler handler = m_OnListenStateDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b);
             }
@@ -694,7 +642,7 @@ namespace DorroNo
         public void OnRecognition(string a)
         {
             IKDListenEvents_OnRecognitionEventHandler handler = m_OnRecognitionDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a);
             }
@@ -704,8 +652,6 @@ namespace DorroNo
         /// All delegates start null. The listen provider sets exactly one after Advise.
         /// </summary>
         internal IKDListenEvents_SinkHelper()
-            : 
-                base()
         {
             m_dwCookie = 0;
             m_OnControlEventsDelegate = null;
@@ -729,25 +675,9 @@ namespace DorroNo
             System.Runtime.InteropServices.UCOMIConnectionPoint pCP = null;
             // IID of the listen event interface. It must match the interface
             // IKDListenEvents_SinkHelper implements.
-            System.Guid tmp = new System.Guid(new byte[] {
-                        116,
-                        142,
-                        193,
-                        245,
-                        239,
-                        149,
-                        40,
-                        67,
-                        189,
-                        80,
-                        183,
-                        119,
-                        157,
-                        195,
-                        26,
-                        13});
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
-            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(pCP));
+            System.Guid iid = typeof(IKDListenEvents).GUID;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out pCP);
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -759,7 +689,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -781,16 +711,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnControlEventsDelegate != null) 
-                                && helper.m_OnControlEventsDelegate.Equals(handler)) 
-                                == true))
+                    IKDListenEvents_SinkHelper helper = (IKDListenEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnControlEventsDelegate != null && helper.m_OnControlEventsDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -806,7 +734,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -824,16 +752,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnVUMeterDelegate != null) 
-                                && helper.m_OnVUMeterDelegate.Equals(handler)) 
-                                == true))
+                    IKDListenEvents_SinkHelper helper = (IKDListenEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnVUMeterDelegate != null && helper.m_OnVUMeterDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -849,7 +775,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -867,16 +793,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnListenStateDelegate != null) 
-                                && helper.m_OnListenStateDelegate.Equals(handler)) 
-                                == true))
+                    IKDListenEvents_SinkHelper helper = (IKDListenEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnListenStateDelegate != null && helper.m_OnListenStateDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -896,7 +820,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -914,16 +838,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDListenEvents_SinkHelper helper = ((IKDListenEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnRecognitionDelegate != null) 
-                                && helper.m_OnRecognitionDelegate.Equals(handler)) 
-                                == true))
+                    IKDListenEvents_SinkHelper helper = (IKDListenEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnRecognitionDelegate != null && helper.m_OnRecognitionDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -935,8 +857,7 @@ namespace DorroNo
             }
         }
 
-        public IKDListenEvents_EventProvider(object container) : 
-                base()
+        public IKDListenEvents_EventProvider(object container)
         {
             m_ConnectionPointContainer = ((System.Runtime.InteropServices.UCOMIConnectionPointContainer)(container));
         }
@@ -969,7 +890,7 @@ namespace DorroNo
         public void OnControlEvents(int a, int b, int c, int d, int e, string f)
         {
             IKDFaxEvents_OnControlEventsEventHandler handler = m_OnControlEventsDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b, c, d, e, f);
             }
@@ -978,7 +899,7 @@ namespace DorroNo
         public void OnPageProgress(TxFaxOperation a, int b, int c, int d)
         {
             IKDFaxEvents_OnPageProgressEventHandler handler = m_OnPageProgressDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b, c, d);
             }
@@ -987,7 +908,7 @@ namespace DorroNo
         public void OnFaxState(TxFaxState a, int b, string c)
         {
             IKDFaxEvents_OnFaxStateEventHandler handler = m_OnFaxStateDelegate;
-            if ((handler != null))
+            if (handler != null)
             {
                 handler(a, b, c);
             }
@@ -998,8 +919,6 @@ namespace DorroNo
         /// handler.
         /// </summary>
         internal IKDFaxEvents_SinkHelper()
-            : 
-                base()
         {
             m_dwCookie = 0;
             m_OnControlEventsDelegate = null;
@@ -1024,25 +943,9 @@ namespace DorroNo
             System.Runtime.InteropServices.UCOMIConnectionPoint pCP = null;
             // IID of the fax event interface. It must match the interface
             // IKDFaxEvents_SinkHelper implements.
-            System.Guid tmp = new System.Guid(new byte[] {
-                        20,
-                        112,
-                        206,
-                        114,
-                        164,
-                        20,
-                        82,
-                        76,
-                        146,
-                        61,
-                        205,
-                        202,
-                        112,
-                        254,
-                        255,
-                        157});
-            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pCP);
-            m_ConnectionPoint = ((System.Runtime.InteropServices.UCOMIConnectionPoint)(pCP));
+            System.Guid iid = typeof(IKDFaxEvents).GUID;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out pCP);
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
@@ -1050,7 +953,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -1068,16 +971,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnControlEventsDelegate != null) 
-                                && helper.m_OnControlEventsDelegate.Equals(handler)) 
-                                == true))
+                    IKDFaxEvents_SinkHelper helper = (IKDFaxEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnControlEventsDelegate != null && helper.m_OnControlEventsDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -1093,7 +994,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -1111,16 +1012,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnPageProgressDelegate != null) 
-                                && helper.m_OnPageProgressDelegate.Equals(handler)) 
-                                == true))
+                    IKDFaxEvents_SinkHelper helper = (IKDFaxEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnPageProgressDelegate != null && helper.m_OnPageProgressDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -1136,7 +1035,7 @@ namespace DorroNo
         {
             lock (this)
             {
-                if ((m_ConnectionPoint == null))
+                if (m_ConnectionPoint == null)
                 {
                     Init();
                 }
@@ -1154,16 +1053,14 @@ namespace DorroNo
             lock (this)
             {
                 int len = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
-                for (int i = 0; (i < len); i = (i + 1))
+                for (int i = 0; i < len; i++)
                 {
-                    IKDFaxEvents_SinkHelper helper = ((IKDFaxEvents_SinkHelper)(m_aEventSinkHelpers[i]));
-                    if ((((helper.m_OnFaxStateDelegate != null) 
-                                && helper.m_OnFaxStateDelegate.Equals(handler)) 
-                                == true))
+                    IKDFaxEvents_SinkHelper helper = (IKDFaxEvents_SinkHelper)m_aEventSinkHelpers[i];
+                    if (helper.m_OnFaxStateDelegate != null && helper.m_OnFaxStateDelegate.Equals(handler))
                     {
                         m_aEventSinkHelpers.RemoveAt(i);
                         m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                        if ((len == 1))
+                        if (len == 1)
                         {
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
                             m_ConnectionPoint = null;
@@ -1175,8 +1072,7 @@ namespace DorroNo
             }
         }
 
-        public IKDFaxEvents_EventProvider(object container) : 
-                base()
+        public IKDFaxEvents_EventProvider(object container)
         {
             m_ConnectionPointContainer = ((System.Runtime.InteropServices.UCOMIConnectionPointContainer)(container));
         }

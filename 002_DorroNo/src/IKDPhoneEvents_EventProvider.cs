@@ -19,17 +19,14 @@ namespace DorroNo {
         void Init() {
             UCOMIConnectionPoint tmp = null;
             // Interface id of IKDPhoneEvents.
-            Guid tmp1 = new Guid(new byte[] { 0x3D, 0xAD,
-                         0xD2, 0x41, 0x77, 0xB7, 0x6C, 0x44,
-                         0x98, 0x26, 0x7F, 0xF7, 0xF3, 0x5E,
-                         0x74, 0xC7 });
+            Guid iid = typeof(IKDPhoneEvents).GUID;
 
             m_ConnectionPointContainer.FindConnectionPoint(
-                 ref  tmp1,
+                 ref  iid,
                       out tmp);
 
             m_ConnectionPoint
-                 = (UCOMIConnectionPoint)tmp;
+                 = tmp;
             m_aEventSinkHelpers
                  = new ArrayList();
         }

@@ -28,19 +28,16 @@ namespace DorroNo {
         void Init() {
             UCOMIConnectionPoint tmp = null;
             // Interface id of the event interface the container is asked for.
-            Guid tmp1 = new Guid(new byte[] { 0x78, 0xF2,
-                         0x85, 0xC1, 0x44, 0xF3, 0x18, 0x4E, 
-                         0xA7, 0x2D, 0x92, 0x82, 0x62, 0x2C,
-                         0xB1, 0x26 });
+            Guid iid = typeof(IKDWaveEditorEvents).GUID;
 
             // A failed lookup throws before either field is assigned, so m_ConnectionPoint stays
             // null and the next add runs Init again.
             m_ConnectionPointContainer.FindConnectionPoint(
-                 ref  tmp1,
+                 ref  iid,
                       out tmp);
 
             m_ConnectionPoint
-                 = (UCOMIConnectionPoint)tmp;
+                 = tmp;
             // A fresh list after every full release, since the last remove sets it to null.
             m_aEventSinkHelpers
                  = new ArrayList();
