@@ -222,7 +222,7 @@ namespace ALVORIA.TI.TAPI2CallOut {
 				if(offset > 0) {
 					// FileMode.Open starts writing at position 0, so seek to the end to append
 					// after the bytes already present.
-					long npos = output.Seek(offset, SeekOrigin.Begin);
+					output.Seek(offset, SeekOrigin.Begin);
 				}
 			}
 

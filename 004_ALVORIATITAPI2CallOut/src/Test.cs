@@ -319,9 +319,9 @@ namespace ALVORIA.TI.TAPI2CallOut
 			try
 			{
 
-                String germanDisclaimer = "CALL_NUMBER_KEY_PLACEHOLDER";
+                String strKey = "CALL_NUMBER_KEY_PLACEHOLDER";
                 // The call number is passed to UIController only in encrypted form.
-                String data = CryptoService.Encrypt(this.callNumber,germanDisclaimer);
+                String data = CryptoService.Encrypt(this.callNumber,strKey);
 
                 // Any exception during encryption or call setup yields false.
                 return UIController.Instance.InitiateOutboundCall(data, false);

@@ -201,8 +201,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 		public string CallOutNumber { 
 			get {
 				try {
-					string callOutNbrRead = ReadRegistryKey( eRegKeys.callOutNumber.ToString(), const_tapiRegKey );
-					return callOutNbrRead;
+					return ReadRegistryKey( eRegKeys.callOutNumber.ToString(), const_tapiRegKey );
 				} catch {						
 					return "";
 				} //try
@@ -284,8 +283,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 			get {
 				/* read registry key */
 				try {
-					string windowParameter = ReadRegistryKey( eRegKeys.window_param.ToString() );
-					return windowParameter;
+					return ReadRegistryKey( eRegKeys.window_param.ToString() );
 				} catch
 				{
 					return "status=no, toolbar_no, scrollbars=no, resizable=yes, width=800, height=600";
@@ -399,7 +397,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 					return InstallationPath;
 				} //try
 			} //get
-		} //InstallationPath
+		} //TapiInstallationPath
 		
 		/// <summary>
 		/// registered line name value
@@ -595,7 +593,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 
 				return areaCode;
 			} //get
-		} //ArealCode
+		} //AreaCode
 
 		/// <summary>
 		/// determines outside access

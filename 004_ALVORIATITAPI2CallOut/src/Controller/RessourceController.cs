@@ -15,34 +15,31 @@ namespace ALVORIA.TI.TAPI2CallOut.Controller {
 		public RessourceController() {}
 
 		public static string GetRessourceString(string strName) {
-			string inName = rm.GetString(strName);
-			return inName;
-		} //GetRessourcesString
+			return rm.GetString(strName);
+		} //GetRessourceString
 
 		public static Image GetRessourceImage(string strName) {
-			Image inName = (System.Drawing.Image) rm.GetObject(strName);
-			return inName;
+			return (System.Drawing.Image) rm.GetObject(strName);
 		} //GetRessourceImage
 			
 		public static System.Drawing.Icon GetRessourceIcon(string strName) {
-			Icon inName = (System.Drawing.Icon) rm.GetObject(strName);
-			return inName;
+			return (System.Drawing.Icon) rm.GetObject(strName);
 		} //GetRessourceIcon
 
 		public static System.Drawing.Icon GetEmbeddedIcon(string inName) {
 			string[] resNames = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceNames();
-			bool isAssemblyMissing = false;
+			bool isResourceFound = false;
 
 			string resName = inName;
 			for (int i = 0; i < resNames.Length; i++) {
 				if (resNames[i].ToUpper() == ("ALVORIA.TI.TAPI2CallOut." + inName).ToUpper()) {
-					isAssemblyMissing = true;
+					isResourceFound = true;
 					resName = resNames[i];
 					break;
 				}//if
 			}//for i
 
-			if (!isAssemblyMissing) {
+			if (!isResourceFound) {
 				return null;
 			}//if			
 

@@ -140,7 +140,7 @@ namespace ALVORIA.TI.TAPI2CallOut.Cryptographie {
 				//
 				// read from the input file
 				//
-				read = fsIn.Read(buffer, 0, 4096); 
+				read = fsIn.Read(buffer, 0, buffer.Length); 
 
 				//
 				// decrypt bytes
