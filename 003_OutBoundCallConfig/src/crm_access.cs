@@ -299,8 +299,8 @@ namespace OutBoundCallConfig
                     for (int k = 0; k < current.Options.Length; k++)
                     {
                         picklist item = new picklist();
-                        item.Description = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).Description.ToString();
-                        item.OptionValue = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).OptionValue.ToString();
+                        item.Description = current.Options[k].Description.ToString();
+                        item.OptionValue = current.Options[k].OptionValue.ToString();
                         item.DefaultStatus = current.Options[k].DefaultStatus.ToString();
                         la_entityattributes.l_picklist.Add(item);
                     }
@@ -312,8 +312,8 @@ namespace OutBoundCallConfig
                     for (int k = 0; k < current.Options.Length; k++)
                     {
                         picklist item = new picklist();
-                        item.Description = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).Description.ToString();
-                        item.OptionValue = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).OptionValue.ToString();
+                        item.Description = current.Options[k].Description.ToString();
+                        item.OptionValue = current.Options[k].OptionValue.ToString();
                         item.State = current.Options[k].State.ToString();
                         la_entityattributes.l_picklist.Add(item);
                     }
@@ -429,10 +429,9 @@ namespace OutBoundCallConfig
                                 }
 
                                 //Picklists
-                                CrmDataProvider.CRMMetaData.AttributeMetadata attributeM = entityAttributes2.Attributes[i3];
                                 if (attribute2.GetType() == typeof(CrmDataProvider.CRMMetaData.PicklistAttributeMetadata))
                                 {
-                                    CrmDataProvider.CRMMetaData.PicklistAttributeMetadata current = (CrmDataProvider.CRMMetaData.PicklistAttributeMetadata)attributeM;
+                                    CrmDataProvider.CRMMetaData.PicklistAttributeMetadata current = (CrmDataProvider.CRMMetaData.PicklistAttributeMetadata)attribute2;
                                     for (int k = 0; k < current.Options.Length; k++)
                                     {
                                         picklist item = new picklist();
@@ -444,12 +443,12 @@ namespace OutBoundCallConfig
                                 //Statuslist
                                 if (attribute2.GetType() == typeof(CrmDataProvider.CRMMetaData.StateAttributeMetadata))
                                 {
-                                    CrmDataProvider.CRMMetaData.StateAttributeMetadata current = (CrmDataProvider.CRMMetaData.StateAttributeMetadata)attributeM;
+                                    CrmDataProvider.CRMMetaData.StateAttributeMetadata current = (CrmDataProvider.CRMMetaData.StateAttributeMetadata)attribute2;
                                     for (int k = 0; k < current.Options.Length; k++)
                                     {
                                         picklist item = new picklist();
-                                        item.Description = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).Description.ToString();
-                                        item.OptionValue = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).OptionValue.ToString();
+                                        item.Description = current.Options[k].Description.ToString();
+                                        item.OptionValue = current.Options[k].OptionValue.ToString();
                                         item.DefaultStatus = current.Options[k].DefaultStatus.ToString();
                                         la_entityattributes2.l_picklist.Add(item);
                                     }
@@ -457,12 +456,12 @@ namespace OutBoundCallConfig
                                 //Statuslist
                                 if (attribute2.GetType() == typeof(CrmDataProvider.CRMMetaData.StatusAttributeMetadata))
                                 {
-                                    CrmDataProvider.CRMMetaData.StatusAttributeMetadata current = (CrmDataProvider.CRMMetaData.StatusAttributeMetadata)attributeM;
+                                    CrmDataProvider.CRMMetaData.StatusAttributeMetadata current = (CrmDataProvider.CRMMetaData.StatusAttributeMetadata)attribute2;
                                     for (int k = 0; k < current.Options.Length; k++)
                                     {
                                         picklist item = new picklist();
-                                        item.Description = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).Description.ToString();
-                                        item.OptionValue = ((CrmDataProvider.CRMMetaData.Option)(current.Options[k])).OptionValue.ToString();
+                                        item.Description = current.Options[k].Description.ToString();
+                                        item.OptionValue = current.Options[k].OptionValue.ToString();
                                         item.State = current.Options[k].State.ToString();
                                         la_entityattributes2.l_picklist.Add(item);
                                     }
