@@ -60,7 +60,7 @@ namespace DotNetBarWrapper
             newBtn.ButtonStyle = eButtonStyle.ImageAndText;
             newBtn.FontBold = true;
             // imgIndex must be a valid index into imageList1, or the indexer throws.
-            newBtn.Image = (Image)this.imageList1.Images[imgIndex];
+            newBtn.Image = this.imageList1.Images[imgIndex];
             // Uses the count before adding, so the first button is "btnItem0" and the second
             // "btnItem1".
             newBtn.Name = "btnItem" + this.sideBarPanelItem1.SubItems.Count;
