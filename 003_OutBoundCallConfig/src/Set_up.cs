@@ -883,7 +883,7 @@ namespace OutBoundCallConfig
 				
 
 				bool lb_entity_ist_vorhanden;
-				bool lb_toolbartag_erzeugen;
+				bool lb_toolbartag_vorhanden;
 
                 for (int i = 0; i < dw_entitylist.RowCount; i++)
 				{
@@ -897,9 +897,8 @@ namespace OutBoundCallConfig
 						nodeList = doc.GetElementsByTagName("Entity");
 						node1 = null;
 						XmlNode node2 = null;
-						// Here true means a ToolBar child was found, the opposite sense of the
-						// same name in f_changeisvconfig.
-						lb_toolbartag_erzeugen = false;  
+						// True once a ToolBar child is found.
+						lb_toolbartag_vorhanden = false;  
 
 						//zuerst feststellen, ob überhaupt ein Toolbar Button Tag vorhanden ist für das aktuelle Entity!
 
@@ -937,7 +936,7 @@ namespace OutBoundCallConfig
 							{
 								if(n2.Name.ToLower() == "toolbar") 
 								{
-									lb_toolbartag_erzeugen = true;
+									lb_toolbartag_vorhanden = true;
 									node2 = n2 ;
 									break ;
 								}
@@ -946,7 +945,7 @@ namespace OutBoundCallConfig
 							}
 
 							// Toolbar Button Tag ist vorhanden => nun ann das Entity an
-							if (lb_toolbartag_erzeugen)
+							if (lb_toolbartag_vorhanden)
 							{
 
 								// node2 is the first ToolBar child only. The url suffix rule is
@@ -1104,9 +1103,9 @@ namespace OutBoundCallConfig
                 f_debug("set_up for assign dw" + installdir + @"\pbl\outboundcall3.pbl");
                 // Replaces the library path set in InitializeComponent. DataWindowObject is
                 // assigned again afterwards so the object is loaded from this library.
-                string lsInstallDir = installdir + @"\Outboundcall.pbl";
+                string lsLibraryList = installdir + @"\Outboundcall.pbl";
 
-                dw_entitylist.LibraryList = lsInstallDir;
+                dw_entitylist.LibraryList = lsLibraryList;
                 dw_entitylist.DataWindowObject = "d_entitylist";
                 f_debug("set_up FirstInstall: " + is_firstinstall);
 
@@ -1311,7 +1310,7 @@ namespace OutBoundCallConfig
 
         private void dw_entitylist_ItemChanged(object sender, Sybase.DataWindow.ItemChangedEventArgs e)
         {
-            bool ll_doit = false;
+            bool lb_doit = false;
 
             f_debug("dw_entitylist_ItemChanged - colname: " + e.ColumnName);
             f_debug("dw_entitylist_ItemChanged - row: " + e.RowNumber.ToString());
@@ -1324,7 +1323,7 @@ namespace OutBoundCallConfig
 
                 if (dw_entitylist.IsItemNull(e.RowNumber, e.ColumnName))
                 {
-                    ll_doit = false;
+                    lb_doit = false;
                 }
                 else
                 {
@@ -1336,12 +1335,12 @@ namespace OutBoundCallConfig
                     // field settings instead.
                     if (dw_entitylist.GetItemDouble(e.RowNumber, e.ColumnName) == 0)
                     {
-                        ll_doit = true;
+                        lb_doit = true;
                     }
 
                 }
 
-                if (ll_doit)
+                if (lb_doit)
                 {
                     f_debug("dw_entitylist_ItemChanged - entität wurde entwählt");
 
