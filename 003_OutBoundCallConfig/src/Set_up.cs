@@ -408,12 +408,12 @@ namespace OutBoundCallConfig
                     // Save can write to it.
                     try { doc.Load(reader); } finally { reader.Close(); }
 					string ls_entity   =  "";
-					string ls_egal_was_es_ist = "ALVORIA8051CALL";
+					string ls_nodename_suffix = "ALVORIA8051CALL";
 					bool lb_entity_ist_vorhanden = false;
 					bool lb_toolbartag_erzeugen;
 					XmlNodeList nodeList ;
                     XmlNode lEntityNode = null;
-                    XmlNode XmlNode1 = null;
+                    XmlNode lToolBarNode = null;
                     XmlNode newtoolnode;
                     XmlNode newelement;
                     XmlNodeList nodes2;
@@ -429,7 +429,7 @@ namespace OutBoundCallConfig
 
                         f_debug("******************************************** Entity: " + ls_entity, false);
 
-						ls_nodename = ls_entity + ls_egal_was_es_ist;
+						ls_nodename = ls_entity + ls_nodename_suffix;
 
                         // In the show column 0 means checked (button wanted); null and 1 mean
                         // unchecked. Any other non-null value also counts as checked.
@@ -454,7 +454,7 @@ namespace OutBoundCallConfig
                         // yet and one is created; in the remove branch false means a ToolBar was
                         // found.
                         lEntityNode = null;
-                        XmlNode1 = null;
+                        lToolBarNode = null;
                         lb_toolbartag_erzeugen = true;
                     
 						//1.durchlauf :
@@ -509,7 +509,7 @@ namespace OutBoundCallConfig
                                     {
                                         f_debug("now searching for 'toolbar' - FOUND IT", false);
                                         lb_toolbartag_erzeugen = false;
-                                        XmlNode1 = node ;
+                                        lToolBarNode = node ;
                                         break ;
                                     }
 
@@ -582,7 +582,7 @@ namespace OutBoundCallConfig
 								newelement.Value = "1"; 
 								newtoolnode.Attributes.SetNamedItem(newelement);
 
-								XmlNode1 = newtoolnode ;
+								lToolBarNode = newtoolnode ;
 							}
 
 
@@ -602,7 +602,7 @@ namespace OutBoundCallConfig
 
 								f_debug(" Deleting - start... is_url: " + is_url, false);
 
-								foreach(XmlNode node in XmlNode1.ChildNodes)
+								foreach(XmlNode node in lToolBarNode.ChildNodes)
 								{
 									try 
 									{
@@ -629,7 +629,7 @@ namespace OutBoundCallConfig
 									if (lb_loeschen == true)
 									{
 										f_debug("Deleting - lb_loeschen = TRUE, remove this Child ", false);
-										XmlNode1.RemoveChild(node);
+										lToolBarNode.RemoveChild(node);
 										break;
 						
 									}
@@ -646,7 +646,7 @@ namespace OutBoundCallConfig
 							//insert button for WEB
 							f_debug("creating element for WEB - " + ls_entity, false);
 							newtoolnode = doc.CreateNode(XmlNodeType.Element, "Button", ""); 
-							newelement  = XmlNode1.AppendChild(newtoolnode);
+							newelement  = lToolBarNode.AppendChild(newtoolnode);
 
 
 							newelement  = doc.CreateNode(XmlNodeType.Attribute, "Title", ""); 
@@ -688,7 +688,7 @@ namespace OutBoundCallConfig
 							//insert button for Oudlook
 							f_debug("creating element for Outlook - " + ls_entity, false);
 							newtoolnode = doc.CreateNode(XmlNodeType.Element, "Button", ""); 
-							newelement  = XmlNode1.AppendChild(newtoolnode);
+							newelement  = lToolBarNode.AppendChild(newtoolnode);
 
 
 							newelement  = doc.CreateNode(XmlNodeType.Attribute, "Title", ""); 
@@ -752,7 +752,7 @@ namespace OutBoundCallConfig
 										{
 											f_debug("lb_do = FALSE - toolbar found ", false);
 											lb_toolbartag_erzeugen = false;
-											XmlNode1 = node1;
+											lToolBarNode = node1;
 
 										}
 									}
@@ -772,7 +772,7 @@ namespace OutBoundCallConfig
 										
 										// Same one-per-pass removal as in the add branch. A child
 										// without attributes, such as a comment, is passed over.
-										foreach(XmlNode node in XmlNode1.ChildNodes)
+										foreach(XmlNode node in lToolBarNode.ChildNodes)
 										{
 											if (node.Attributes == null) continue;
 										
@@ -790,15 +790,15 @@ namespace OutBoundCallConfig
 											}
 											if (lb_loeschen == true)
 											{
-												XmlNode1.RemoveChild(node);
+												lToolBarNode.RemoveChild(node);
 												// An emptied ToolBar is removed from the entity. The
 												// next pass then scans an empty list, which ends the
 												// loop.
-												if (XmlNode1.ChildNodes.Count == 0)
+												if (lToolBarNode.ChildNodes.Count == 0)
 													{
 														// wenn es keine Child-Elements mehr gibt, dann brauche ich auch
 														// das <toolbar> Element nicht mehr, also löschen.
-														lEntityNode.RemoveChild(XmlNode1);
+														lEntityNode.RemoveChild(lToolBarNode);
 													}
 												break;
 											}
@@ -856,7 +856,7 @@ namespace OutBoundCallConfig
 
                 XmlTextReader reader;
                 XmlNodeList nodeList;
-                XmlNode node1;
+                XmlNode lEntityNode;
 				
 				string path;
                 path = isvconfig_path;
@@ -877,7 +877,7 @@ namespace OutBoundCallConfig
                 try { doc.Load(reader); } finally { reader.Close(); }
 
 				string ls_entity   =  "";
-				string ls_egal_was_es_ist = "ALVORIA8051CALL";
+				string ls_nodename_suffix = "ALVORIA8051CALL";
 				string ls_nodename  ;
 				ls_nodename  = "" ;
 				
@@ -890,13 +890,13 @@ namespace OutBoundCallConfig
 					lb_entity_ist_vorhanden = false;
 					ls_entity = dw_entitylist.GetItemString(i + 1, "entityname");
 
-					ls_nodename = ls_entity + ls_egal_was_es_ist;
+					ls_nodename = ls_entity + ls_nodename_suffix;
 
                         f_debug("search for entity " + ls_entity, false);
 
 						nodeList = doc.GetElementsByTagName("Entity");
-						node1 = null;
-						XmlNode node2 = null;
+						lEntityNode = null;
+						XmlNode lToolBarNode = null;
 						// True once a ToolBar child is found.
 						lb_toolbartag_vorhanden = false;  
 
@@ -910,7 +910,7 @@ namespace OutBoundCallConfig
 								{
 									if(node3.Attributes["name"].InnerText == ls_entity) 
 									{
-										node1 = node3;
+										lEntityNode = node3;
 										break ;
 									}
 						
@@ -929,15 +929,15 @@ namespace OutBoundCallConfig
 
 						// Toolbar Button Tag ist nicht vorhanden => Entity wird nicht angezeigt
 
-						if (node1 != null)
+						if (lEntityNode != null)
 						{
 
-							foreach(XmlNode n2 in node1.ChildNodes)
+							foreach(XmlNode n2 in lEntityNode.ChildNodes)
 							{
 								if(n2.Name.ToLower() == "toolbar") 
 								{
 									lb_toolbartag_vorhanden = true;
-									node2 = n2 ;
+									lToolBarNode = n2 ;
 									break ;
 								}
 
@@ -948,9 +948,9 @@ namespace OutBoundCallConfig
 							if (lb_toolbartag_vorhanden)
 							{
 
-								// node2 is the first ToolBar child only. The url suffix rule is
+								// lToolBarNode is the first ToolBar child only. The url suffix rule is
 								// the same one the change routine uses.
-								foreach(XmlNode ToolbarTag in node2.ChildNodes)
+								foreach(XmlNode ToolbarTag in lToolBarNode.ChildNodes)
 								{
 									try 
 									{
